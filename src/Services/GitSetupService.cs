@@ -5,6 +5,8 @@ using MergeMate.Services;
 
 namespace MergeMate.Services;
 
+public enum GitIntegrationStatus { NotInstalled, Outdated, Installed }
+
 /// <summary>
 /// Manages the <c>mergemate-git.bat</c> helper script and <c>git config</c> entries
 /// that wire MergeMate as the global git mergetool / difftool.
