@@ -28,8 +28,8 @@ public sealed class MergeConflict
 
     /// <summary>
     /// Copies each side with ToList or a collection expression, so callers never get the stored
-    /// list. Custom text splits on '\n' only, so a "\r\n" input keeps a trailing '\r' on each line,
-    /// and "a\n" gives two lines, the last empty.
+    /// list. Custom text splits on any line ending ("\r\n", '\r' from a TextBox, or '\n'), and
+    /// "a\n" gives two lines, the last empty.
     /// </summary>
     public IReadOnlyList<string> ResolvedLines => Resolution switch
     {
@@ -49,7 +49,7 @@ public sealed class MergeConflict
             ThreeWayOrder.TheirsBaseMine => [..RightLines, ..BaseLines, ..LeftLines],
             _                            => LeftLines.ToList(),
         },
-        ConflictResolution.Custom c   => c.Text.Split('\n'),
+        ConflictResolution.Custom c   => c.Text.Split(["\r\n", "\r", "\n"], StringSplitOptions.None),
         _                             => LeftLines.ToList()
     };
 

@@ -29,9 +29,9 @@ public static class GitSetupService
             // relies on cmd's PATH search.
             var exe = Process.GetCurrentProcess().MainModule?.FileName ?? "MergeMate.exe";
             // Fewer than two arguments prints usage and exits 1. A fourth argument selects merge
-            // mode. Diff mode waits for the app. Merge mode launches without waiting, pauses one
-            // second, then exits 1 if MERGED still contains "<<<<<<< " and 0 otherwise. With
-            // trustExitCode, git reads that as unresolved or resolved.
+            // mode. Both modes wait for the app to close. Merge mode then exits 1 if MERGED still
+            // contains "<<<<<<< " and 0 otherwise. With trustExitCode, git reads that as
+            // unresolved or resolved.
             return $"""
 @echo off
 rem mergemate-git.bat — MergeMate CLI launcher
@@ -44,8 +44,7 @@ if "%~2"=="" (
 if "%~4"=="" (
     start /wait "" "{exe}" diff --local "%~f1" --remote "%~f2"
 ) else (
-    start "" "{exe}" merge --local "%~f1" --remote "%~f2" --base "%~f3" --merged "%~f4"
-    timeout /t 1 /nobreak >nul
+    start /wait "" "{exe}" merge --local "%~f1" --remote "%~f2" --base "%~f3" --merged "%~f4"
     findstr /c:"<<<<<<< " "%~f4" >nul 2>&1
     if not errorlevel 1 exit /b 1
     exit /b 0
@@ -60,9 +59,9 @@ if "%~4"=="" (
         if (!File.Exists(HelperPath)) return GitIntegrationStatus.NotInstalled;
 
         var content = File.ReadAllText(HelperPath);
-        // Only the two marker strings are checked. The rest of the file, including the executable
-        // path, isn't compared with HelperContent.
-        if (!content.Contains("mergemate-git.bat") || !content.Contains("MergeMate CLI launcher"))
+        // The whole file, including the executable path, is compared with what setup writes now,
+        // so a helper from an older setup or a moved install shows as outdated.
+        if (content != HelperContent)
             return GitIntegrationStatus.Outdated;
 
         return GitIntegrationStatus.Installed;

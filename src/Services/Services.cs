@@ -131,9 +131,9 @@ public static class MergeWriter
             }
         }
 
-        // Lines are rejoined with '\n' and no trailing newline is added, so a parsed file written
-        // back ends without one.
-        System.IO.File.WriteAllText(outputPath, string.Join("\n", lines));
+        // Each line is written with a '\n' after it, so the file ends with the newline that the
+        // parser dropped.
+        System.IO.File.WriteAllText(outputPath, string.Concat(lines.Select(l => l + "\n")));
     }
 }
 
