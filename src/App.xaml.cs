@@ -21,7 +21,7 @@ namespace MergeMate
         protected override void OnLaunched(LaunchActivatedEventArgs args)
         {
             // Parse command-line arguments
-            Models.AppState.ParseLaunchArguments(Environment.GetCommandLineArgs());
+            AppState.ParseLaunchArguments(Environment.GetCommandLineArgs());
 
             // Arguments are parsed first so the window sees the launch state when it is built.
             MainWindow = new MainWindow();

@@ -155,6 +155,12 @@ public sealed partial class DiffPage : Page
             UnifiedListView.ItemsSource = BuildUnifiedRows(_vm.UnifiedLines);
         }
 
+        // A new ItemsSource sends the list back to the top, so it is scrolled to the current change
+        // or match.
+        var shownList = _vm.ViewModeIsSplit ? SplitListView : UnifiedListView;
+        if (_vm.RowToShow is int row)
+            shownList.ScrollIntoView(shownList.Items[row], ScrollIntoViewAlignment.Leading);
+
         // This re-enables export, which the identical branch disables.
         ExportButton.IsEnabled = !_vm.IsIdentical;
     }

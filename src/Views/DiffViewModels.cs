@@ -76,8 +76,8 @@ public sealed class PairedLineViewModel
             var ranges = WordDiffService.Diff(left.Content, right.Content);
             if (ranges is not null)
             {
-                LeftHighlightRanges = ranges.Value.LeftRanges;
-                RightHighlightRanges = ranges.Value.RightRanges;
+                LeftHighlightRanges = ranges.Value.RemovedRanges;
+                RightHighlightRanges = ranges.Value.AddedRanges;
                 LeftHighlightBrush = R("RemovedWordHighlightBrush", theme);
                 RightHighlightBrush = R("AddedWordHighlightBrush", theme);
             }

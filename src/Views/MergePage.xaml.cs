@@ -320,3 +320,22 @@ public sealed class ConflictSectionViewModel
         ? o.Label()
         : string.Empty;
 }
+
+/// <summary>
+/// One row of a conflict's Mine, Base and Theirs columns; a side past the end of its lines shows
+/// empty.
+/// </summary>
+public sealed class ConflictRowViewModel
+{
+    public ConflictRowViewModel(string? mine, string? @base, string? theirs, bool hasBase)
+    {
+        Mine = mine ?? string.Empty;
+        // A conflict without a common ancestor leaves the Base column empty.
+        Base = hasBase ? @base ?? string.Empty : string.Empty;
+        Theirs = theirs ?? string.Empty;
+    }
+
+    public string Mine { get; }
+    public string Base { get; }
+    public string Theirs { get; }
+}

@@ -1,7 +1,8 @@
 namespace Microsoft.Windows.Foundation.UndockedRegFreeWinRTCS
 {
-    using System;
-    using System.Resources;
+    using global::System;
+    using global::System.Resources;
+    using global::System.Runtime.InteropServices;
 
     class AutoInitialize
     {
@@ -11,5 +12,12 @@ namespace Microsoft.Windows.Foundation.UndockedRegFreeWinRTCS
             Environment.SetEnvironmentVariable("MICROSOFT_WINDOWSAPPRUNTIME_BASE_DIRECTORY", AppContext.BaseDirectory);
             NativeMethods.WindowsAppRuntime_EnsureIsLoaded();
         }
+    }
+
+    static class NativeMethods
+    {
+        /// <summary>Loads the Windows App SDK runtime from MICROSOFT_WINDOWSAPPRUNTIME_BASE_DIRECTORY.</summary>
+        [DllImport("Microsoft.WindowsAppRuntime.dll", ExactSpelling = true)]
+        internal static extern int WindowsAppRuntime_EnsureIsLoaded();
     }
 }

@@ -1,7 +1,7 @@
 namespace Microsoft.Windows.ApplicationModel.WindowsAppRuntime.Common
 {
-    using System.Resources;
-    using System.Runtime.CompilerServices;
+    using global::System.Resources;
+    using global::System.Runtime.CompilerServices;
 
     class AutoInitialize
     {
