@@ -29,6 +29,23 @@ public class DiffRulesTests
     }
 
     [Fact]
+    public void ParserKeepsHunkLinesThatLookLikeFileHeaders()
+    {
+        var diff = DiffParser.Parse("--- a/l\n+++ b/r\n@@ -1,3 +1,3 @@\n a\n--- x\n+++ y\n b\n", "l", "r");
+
+        (DiffLineType, string, int?, int?)[] expected =
+        [
+            (DiffLineType.ContextSeparator, "@@ -1,3 +1,3 @@", null, null),
+            (DiffLineType.Unchanged, "a", 1, 1),
+            (DiffLineType.Removed, "-- x", 2, null),
+            (DiffLineType.Added, "++ y", null, 2),
+            (DiffLineType.Unchanged, "b", 3, 3),
+        ];
+        Assert.Equal(expected, diff.Hunks.SelectMany(h => h.Lines)
+            .Select(l => (l.Type, l.Content, l.LineNumberLeft, l.LineNumberRight)));
+    }
+
+    [Fact]
     public void HunkPairsARemovedRunWithTheAddedRunAfterIt()
     {
         static DiffLine Line(DiffLineType type, string text) => new(Guid.NewGuid(), type, text, null, null);

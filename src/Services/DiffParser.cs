@@ -54,8 +54,10 @@ public static partial class DiffParser
                 // The hunk header itself becomes a separator row
                 currentLines.Add(new DiffLine(Guid.NewGuid(), DiffLineType.ContextSeparator, raw, null, null));
             }
-            else if (!raw.StartsWith("---", StringComparison.Ordinal) && !raw.StartsWith("+++", StringComparison.Ordinal))
+            else if (inHunk || (!raw.StartsWith("---", StringComparison.Ordinal) && !raw.StartsWith("+++", StringComparison.Ordinal)))
             {
+                // git writes its "--- a/…" and "+++ b/…" lines only before the first "@@", so inside
+                // a hunk "---" is a removed line starting "--", and "+++" an added one starting "++".
                 // Lines before the first header and lines with any other prefix, such as "\ No
                 // newline", are skipped. Added lines advance only the right counter, removed only
                 // the left, context both. For "@@ -10,2 +10,3 @@" followed by " a", "+b", " c": a
