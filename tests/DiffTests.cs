@@ -80,6 +80,19 @@ public class DiffTests
     }
 
     [Fact]
+    public async Task FilesNamedRelativeToTheCurrentFolderAreFound()
+    {
+        Write("bare-left.txt", "a\n");
+        Write("bare-right.txt", "b\n");
+        Directory.SetCurrentDirectory(Dir);
+
+        var vm = await Compare("bare-left.txt", "bare-right.txt");
+
+        Assert.Null(vm.ErrorMessage);
+        Assert.Equal((1, 1), (vm.AddedCount, vm.RemovedCount));
+    }
+
+    [Fact]
     public async Task IgnoreWhitespaceAndSwapLoadAgain()
     {
         var left = Write("ws-left.txt", "a\nb\n");

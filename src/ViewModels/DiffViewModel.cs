@@ -153,7 +153,9 @@ public sealed partial class DiffViewModel : ObservableObject
         {
             List<string> args = ["diff", "--no-index", "--no-color", "--no-ext-diff"];
             if (IgnoreWhitespace) args.Add("--ignore-all-space");
-            args.AddRange(["--", LeftPath, RightPath]);
+            // git runs in the home folder, so names given relative to the current folder are made
+            // full here; full paths from the picker, a drop or the git helper come out unchanged.
+            args.AddRange(["--", Path.GetFullPath(LeftPath), Path.GetFullPath(RightPath)]);
             var result = await ShellRunner.RunAsync("git", args);
 
             // git exits 0 for identical files and 1 with the diff on stdout for different ones. A
