@@ -54,7 +54,7 @@ public static partial class DiffParser
                 // The hunk header itself becomes a separator row
                 currentLines.Add(new DiffLine(Guid.NewGuid(), DiffLineType.ContextSeparator, raw, null, null));
             }
-            else if (inHunk || (!raw.StartsWith("---", StringComparison.Ordinal) && !raw.StartsWith("+++", StringComparison.Ordinal)))
+            else if (inHunk)
             {
                 // git writes its "--- a/…" and "+++ b/…" lines only before the first "@@", so inside
                 // a hunk "---" is a removed line starting "--", and "+++" an added one starting "++".
