@@ -1,4 +1,5 @@
 using MergeMate.Models;
+using MergeMate.Services;
 using MergeMate.ViewModels;
 
 namespace MergeMate.Tests;
@@ -77,6 +78,17 @@ public class DiffTests
         Assert.Null(vm.FileDiff);
         Assert.Contains("missing.txt", vm.ErrorMessage);
         Assert.False(vm.IsLoading);
+    }
+
+    [Fact]
+    public async Task ARunReadsBothStreamsWhenTheErrorStreamFillsFirst()
+    {
+        // 200,000 bytes to stderr before anything to stdout: more than a pipe holds.
+        var run = ShellRunner.RunAsync("sh", ["-c", "head -c 200000 /dev/zero | tr '\\0' x >&2; echo out"]);
+
+        Assert.Same(run, await Task.WhenAny(run, Task.Delay(TimeSpan.FromSeconds(20))));
+        var result = await run;
+        Assert.Equal(("out\n", 200000), (result.Output, result.Error.Length));
     }
 
     [Fact]

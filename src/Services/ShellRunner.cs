@@ -63,10 +63,11 @@ public static class ShellRunner
             try
             {
                 using var proc = Process.Start(psi) ?? throw new InvalidOperationException("Process.Start returned null.");
-                // stdout is read to the end before stderr; a child that fills the stderr pipe
-                // first can block until stdout closes.
+                // stderr is read alongside stdout, so a child that fills the stderr pipe first
+                // isn't left blocked while stdout is read.
+                var stderrRead = proc.StandardError.ReadToEndAsync();
                 string stdout = proc.StandardOutput.ReadToEnd();
-                string stderr = proc.StandardError.ReadToEnd();
+                string stderr = stderrRead.Result;
                 proc.WaitForExit();
                 return new Result(stdout, stderr, proc.ExitCode);
             }
