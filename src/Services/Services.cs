@@ -99,8 +99,8 @@ public static class MergeParser
             lineNum++;
         }
 
-        // A marker block left open at end of input is never flushed, so its lines are dropped
-        // rather than emitted as context or a conflict.
+        // A marker block left open at end of input is flushed as a conflict, so its lines are kept.
+        if (state != ParseState.Context) FlushConflict();
         FlushContext();
         return new MergeFile(inputPath, inputPath, sections);
     }

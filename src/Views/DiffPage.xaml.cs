@@ -109,7 +109,7 @@ public sealed partial class DiffPage : Page
 
         // ── State panels ──────────────────────────────────────────────────────
         bool showOverlay = _vm.IsLoading
-                        || _vm.ErrorMessage is not null
+                        || _vm.ErrorMessage is { Length: > 0 }
                         || _vm.IsIdentical;
 
         StateOverlay.Visibility = showOverlay ? Visibility.Visible : Visibility.Collapsed;
