@@ -152,11 +152,11 @@ public sealed partial class MainWindow : Window
             ContentFrame.Navigate(typeof(MergeWelcomePage), this, new SuppressNavigationTransitionInfo());
     }
 
-    private static bool IsFirstRun() => !UserSettings.GetBool("OnboardingDone", false);
+    private static bool IsFirstRun() => !UserSettings.GetBool(UserSettings.KeyOnboarding, false);
 
     private void ApplySavedTheme()
     {
-        var saved = UserSettings.GetString("AppTheme", "System");
+        var saved = UserSettings.GetString(UserSettings.KeyAppTheme, "System");
         ApplyTheme(saved switch
         {
             "Light" => ElementTheme.Light,

@@ -13,7 +13,7 @@ namespace MergeMate.Styling;
 public static class AppTheme
 {
     /// <summary>Default app font size for the diff panels (reads from settings, falls back to 13).</summary>
-    public static double DefaultFontSize => Services.UserSettings.GetInt("DiffFontSize", 13);
+    public static double DefaultFontSize => Services.UserSettings.GetInt(Services.UserSettings.KeyDiffFont, 13);
 
     /// <summary>Gutter column width (line number + change-type symbol).</summary>
     public const double GutterWidth = 44;

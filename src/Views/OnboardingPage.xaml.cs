@@ -23,7 +23,7 @@ public sealed partial class OnboardingPage : Page
     {
         // Setting this flag before navigating keeps the onboarding page from being shown again on
         // later starts.
-        UserSettings.Set("OnboardingDone", true);
+        UserSettings.Set(UserSettings.KeyOnboarding, true);
         _mainWindow?.NavigateToCurrentWelcome();
     }
 }

@@ -24,7 +24,7 @@ public sealed partial class SettingsPage : Page
     private void LoadSettings()
     {
         // Theme
-        var tag = UserSettings.GetString("AppTheme", "System");
+        var tag = UserSettings.GetString(UserSettings.KeyAppTheme, "System");
         (tag switch
         {
             "Light" => ThemeLight,
@@ -32,7 +32,7 @@ public sealed partial class SettingsPage : Page
             _       => ThemeSystem,
         }).IsChecked = true;
 
-        FontSizeBox.Value = UserSettings.GetInt("DiffFontSize", 13);
+        FontSizeBox.Value = UserSettings.GetInt(UserSettings.KeyDiffFont, 13);
 
         ConfigPreviewText.Text = GitSetupService.ConfigPreview;
 
@@ -75,7 +75,7 @@ public sealed partial class SettingsPage : Page
         if (e.AddedItems.Count == 0 || e.AddedItems[0] is not RadioButton rb) return;
         // A missing tag falls back to "System", matching the default used when loading.
         var tag = rb.Tag?.ToString() ?? "System";
-        UserSettings.Set("AppTheme", tag);
+        UserSettings.Set(UserSettings.KeyAppTheme, tag);
         App.ApplyTheme(tag switch
         {
             "Light" => ElementTheme.Light,
@@ -92,7 +92,7 @@ public sealed partial class SettingsPage : Page
         // The XAML Minimum/Maximum already bound typed input, but the clamp keeps the stored value
         // within 9 to 24 regardless; fractions truncate, so 13.7 is saved as 13.
         int size = (int)Math.Clamp(args.NewValue, 9, 24);
-        UserSettings.Set("DiffFontSize", size);
+        UserSettings.Set(UserSettings.KeyDiffFont, size);
     }
 
     private async void SetupButton_Click(object sender, RoutedEventArgs e)
@@ -169,5 +169,5 @@ public sealed partial class SettingsPage : Page
     /// This only clears the flag; the walkthrough shows again wherever the flag is next read.
     /// </summary>
     private void ResetOnboarding_Click(object sender, RoutedEventArgs e)
-        => UserSettings.Set("OnboardingDone", false);
+        => UserSettings.Set(UserSettings.KeyOnboarding, false);
 }
