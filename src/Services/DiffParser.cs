@@ -62,15 +62,15 @@ public static partial class DiffParser
                 // newline", are skipped. Added lines advance only the right counter, removed only
                 // the left, context both. For "@@ -10,2 +10,3 @@" followed by " a", "+b", " c": a
                 // is 10/10, b is -/11, c is 11/12.
-                if (inHunk && raw.StartsWith('+'))
+                if (raw.StartsWith('+'))
                 {
                     currentLines.Add(new DiffLine(Guid.NewGuid(), DiffLineType.Added, raw[1..], null, rightLine++));
                 }
-                else if (inHunk && raw.StartsWith('-'))
+                else if (raw.StartsWith('-'))
                 {
                     currentLines.Add(new DiffLine(Guid.NewGuid(), DiffLineType.Removed, raw[1..], leftLine++, null));
                 }
-                else if (inHunk && raw.StartsWith(' '))
+                else if (raw.StartsWith(' '))
                 {
                     currentLines.Add(new DiffLine(Guid.NewGuid(), DiffLineType.Unchanged, raw[1..], leftLine++, rightLine++));
                 }

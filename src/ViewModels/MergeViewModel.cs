@@ -64,8 +64,7 @@ public sealed partial class MergeViewModel : ObservableObject
         {
             // Parsing runs on the thread pool to keep the UI responsive; the await resumes on the
             // caller's context before MergeFile is assigned.
-            var result = await Task.Run(() => MergeParser.Parse(FilePath));
-            MergeFile = result;
+            MergeFile = await Task.Run(() => MergeParser.Parse(FilePath));
         }
         catch (Exception ex)
         {

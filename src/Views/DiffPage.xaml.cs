@@ -122,7 +122,7 @@ public sealed partial class DiffPage : Page
         LoadingRing.Visibility = _vm.IsLoading ? Visibility.Visible : Visibility.Collapsed;
 
         // An empty message is not treated as an error here.
-        if (_vm.ErrorMessage is { Length: > 0 } err)
+        if (_vm.ErrorMessage is { Length: > 0 })
         {
             ErrorLabel.Text        = _vm.ErrorMessage;
             ErrorPanel.Visibility  = Visibility.Visible;

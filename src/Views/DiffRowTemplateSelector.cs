@@ -1,4 +1,3 @@
-using MergeMate.Views;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 
